@@ -1,4 +1,3 @@
-using PSXGame.Checkpoints;
 using UnityEngine;
 
 namespace PSXGame.Triggers

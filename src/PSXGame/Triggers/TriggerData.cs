@@ -2,11 +2,6 @@ using UnityEngine;
 
 namespace PSXGame.Triggers
 {
-    /// <summary>
-    /// All needs every condition true; Any needs at least one.
-    /// </summary>
-    public enum ConditionMode { All, Any }
-
     [CreateAssetMenu(menuName = "PSX/Trigger Data", fileName = "TriggerData_")]
     public class TriggerData : ScriptableObject
     {

@@ -1,0 +1,13 @@
+using PSXGame.Dialogue;
+using UnityEngine;
+
+/// <summary>
+/// Монолог героя: проигрывает свой DialogueSO через DialogueSystem. One per scene.
+/// </summary>
+public class MonologueSystem : MonoBehaviour
+{
+    [Tooltip("Диалог с isMonologue = true")]
+    public DialogueSO monologue;
+
+    public void StartMonologue() { }
+}
