@@ -21,7 +21,16 @@ public class EnvironmentController : MonoBehaviour
     void Awake() => Instance = this;
     void OnDestroy() { if (Instance == this) Instance = null; }
 
-    public void SetTime(float hour, bool animate) { }
+    public void SetTime(float hour, bool animate)
+    {
+        currentTime = hour;
+    }
+
     public void SetWeather(WeatherType type) { }
-    public void SetWeatherImmediate(WeatherType type) { }
+
+    public void SetWeatherImmediate(WeatherType type)
+    {
+        currentWeather = type;
+        OnWeatherChanged?.Invoke(type);
+    }
 }
