@@ -1,4 +1,3 @@
-using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -46,6 +45,6 @@ public class StartAndMenuTests : EngineTest
         EngineHost.Click(quit);
 
         Assert.True(EngineHost.QuitRequested);
-        Assert.Single(EngineHost.Log.Where(l => l.message == "POINTER CLICK ON BUTTON"));
+        Assert.Single(EngineHost.Log, l => l.message == "POINTER CLICK ON BUTTON");
     }
 }
