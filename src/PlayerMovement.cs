@@ -42,6 +42,18 @@ public class PlayerMovement : MonoBehaviour
         staminaBar = GetComponent<StaminaBar>();
         footstepSystem = GetComponent<FootstepSystem>();
 
+        // Поза, сохранённая переходом при уходе из этой сцены (_ry уже развёрнут на 180°).
+        // CharacterController перезаписывает прямую смену позиции, поэтому на время он выключен.
+        string scene = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
+        if (PlayerPrefs.HasKey(scene + "_px"))
+        {
+            controller.enabled = false;
+            transform.SetPositionAndRotation(new Vector3(PlayerPrefs.GetFloat(scene + "_px"),
+                PlayerPrefs.GetFloat(scene + "_py"), PlayerPrefs.GetFloat(scene + "_pz")),
+                Quaternion.Euler(0f, PlayerPrefs.GetFloat(scene + "_ry"), 0f));
+            controller.enabled = true;
+        }
+
         if (breathingEnabled && breathingAudioSource != null)
         {
             breathingAudioSource.loop = true;
