@@ -9,5 +9,13 @@ public class MonologueSystem : MonoBehaviour
     [Tooltip("Диалог с isMonologue = true")]
     public DialogueSO monologue;
 
-    public void StartMonologue() { }
+    public void StartMonologue()
+    {
+        if (monologue == null || DialogueSystem.Instance == null)
+        {
+            Debug.LogWarning($"[MonologueSystem] No monologue or DialogueSystem on '{gameObject.name}'");
+            return;
+        }
+        DialogueSystem.Instance.Play(monologue);
+    }
 }

@@ -6,9 +6,10 @@ namespace PSXGame.Quests
     [System.Serializable]
     public class QuestObjective
     {
+        [Tooltip("ID цели — для QuestAction UpdateObjective")]
         public string objectiveID;
         public ObjectiveType type;
-        [Tooltip("ID триггера, флага, предмета или диалога — по типу цели")]
+        [Tooltip("ID триггера, флага, предмета или диалога; для Counter — тип предмета (DeliveryZone)")]
         public string targetID;
         public int requiredCount = 1;
         public int currentCount;
@@ -19,7 +20,7 @@ namespace PSXGame.Quests
     public class QuestSO : ScriptableObject
     {
         public string questID;
-        public string title;
+        [Tooltip("Порядок целей не менять: прогресс сохраняется по индексу")]
         public List<QuestObjective> objectives = new();
     }
 }
