@@ -68,7 +68,8 @@ namespace PSXGame.Triggers
 
         public bool Evaluate()
         {
-            float currentHour = 22;
+            var env = EnvironmentController.Instance;
+            float currentHour = env != null ? env.currentTime : 22;
 
             // When fromHour is not greater than toHour the window is a plain range; both ends are
             // inclusive.
@@ -87,8 +88,8 @@ namespace PSXGame.Triggers
 
         public bool Evaluate()
         {
-            Debug.LogWarning($"[HasItemCondition] Подключи свой InventoryManager для предмета '{itemID}'");
-            return false;
+            var inventory = InventoryManager.Instance;
+            return inventory != null && inventory.heldItemID == itemID;
         }
     }
 
