@@ -5,6 +5,31 @@ using UnityEngine;
 /// </summary>
 public class FlashlightController : MonoBehaviour
 {
-    public void Toggle() { }
-    public void TurnOff() { }
+    [Header("Свет")]
+    public Light flashlight;
+
+    [Header("Звук щелчка")]
+    public AudioSource audioSource;
+    public AudioClip clickSound;
+
+    private bool isOn;
+
+    void Start()
+    {
+        if (flashlight != null) flashlight.enabled = isOn;
+    }
+
+    public void Toggle() => SetOn(!isOn);
+
+    public void TurnOff()
+    {
+        if (isOn) SetOn(false);
+    }
+
+    void SetOn(bool on)
+    {
+        isOn = on;
+        if (flashlight != null) flashlight.enabled = on;
+        if (audioSource != null && clickSound != null) audioSource.PlayOneShot(clickSound);
+    }
 }

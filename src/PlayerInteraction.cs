@@ -339,9 +339,7 @@ public class PlayerInteraction : MonoBehaviour
         Vector3 oldItemPos = newItem.transform.position;
         // The old item goes to the spot where the new item was lying.
         heldItem.Swap(oldItemPos);
-        heldItem = newItem;
-        heldItem.PickUp(rightHand);
-        EnableIK();
+        PickUpItem(newItem);
 
         Debug.Log($"Обмен → в руке: {heldItem.itemName}");
     }

@@ -300,8 +300,14 @@ namespace UnityEngine
                     if (!Moves(a) && !Moves(b) || !Box.Overlap(ba, bb)) continue;
                     now[a._id < b._id ? (a._id, b._id) : (b._id, a._id)] = (a, b);
                 }
+            // As in Unity, a collider disabled, deactivated or destroyed while it overlaps sends no exit.
+            bool Present(Collider c) => c && c.enabled && c.gameObject.activeInHierarchy;
             foreach (var kv in _contacts.ToList())
-                if (!now.ContainsKey(kv.Key)) { _contacts.Remove(kv.Key); Notify("OnTriggerExit", kv.Value); }
+                if (!now.ContainsKey(kv.Key))
+                {
+                    _contacts.Remove(kv.Key);
+                    if (Present(kv.Value.a) && Present(kv.Value.b)) Notify("OnTriggerExit", kv.Value);
+                }
             foreach (var kv in now)
                 if (_contacts.TryAdd(kv.Key, kv.Value)) Notify("OnTriggerEnter", kv.Value);
         }
