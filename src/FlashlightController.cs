@@ -8,10 +8,6 @@ public class FlashlightController : MonoBehaviour
     [Header("Свет")]
     public Light flashlight;
 
-    [Header("Звук щелчка")]
-    public AudioSource audioSource;
-    public AudioClip clickSound;
-
     private bool isOn;
 
     void Start()
@@ -30,6 +26,5 @@ public class FlashlightController : MonoBehaviour
     {
         isOn = on;
         if (flashlight != null) flashlight.enabled = on;
-        if (audioSource != null && clickSound != null) audioSource.PlayOneShot(clickSound);
     }
 }

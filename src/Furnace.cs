@@ -6,7 +6,6 @@ using UnityEngine;
 public class Furnace : MonoBehaviour
 {
     [Header("Поленья")]
-    public int maxLogs = 3;
     [Tooltip("Поленья внутри печи: по одному включается на каждое принятое")]
     public GameObject[] logVisuals;
 
@@ -25,11 +24,6 @@ public class Furnace : MonoBehaviour
     public bool TryAddLog(ItemPickup log)
     {
         if (log == null || log.itemType != ItemType.Log) return false;
-        if (LogCount >= maxLogs)
-        {
-            Debug.Log("Печь полна");
-            return false;
-        }
 
         LogCount++;
         if (InventoryManager.Instance != null)

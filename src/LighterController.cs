@@ -9,10 +9,6 @@ public class LighterController : MonoBehaviour
     public GameObject flame;
     public Light flameLight;
 
-    [Header("Звук чирка")]
-    public AudioSource audioSource;
-    public AudioClip flickSound;
-
     public bool IsLit { get; private set; }
 
     void Start() => Show();
@@ -20,7 +16,6 @@ public class LighterController : MonoBehaviour
     public void Toggle()
     {
         IsLit = !IsLit;
-        if (IsLit && audioSource != null && flickSound != null) audioSource.PlayOneShot(flickSound);
         Show();
     }
 
