@@ -41,11 +41,10 @@ namespace UnityEngine
 
     public class AudioSource : Behaviour
     {
-        // Play state is kept under this source's instance id, so a copy made by Instantiate starts silent.
-        int _playingId, _shotsId;
+        // Play state is not serialized, so a copy made by Instantiate starts silent.
+        [NonSerialized] bool _playing;
+        [NonSerialized] readonly List<float> _oneShotEnds = new();
         float _pos0, _t0, _pitch = 1f;
-        readonly List<float> _oneShotEnds = new();
-        bool _playing => _playingId == GetInstanceID();
 
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
@@ -71,7 +70,7 @@ namespace UnityEngine
             get => !ClipRunning ? 0f : loop && clip.length > 0f ? Raw % clip.length : Raw;
             set { _pos0 = value; _t0 = Time.time; }
         }
-        public bool isPlaying => ClipRunning || _shotsId == GetInstanceID() && _oneShotEnds.Any(e => Time.time < e);
+        public bool isPlaying => ClipRunning || _oneShotEnds.Any(e => Time.time < e);
 
         bool CanPlay()
         {
@@ -83,16 +82,15 @@ namespace UnityEngine
         public void Play()
         {
             if (!CanPlay() || clip == null) return;
-            _playingId = GetInstanceID(); _pos0 = 0f; _t0 = Time.time;
+            _playing = true; _pos0 = 0f; _t0 = Time.time;
             EngineHost.SoundsStarted.Add((this, clip));
         }
-        public void Stop() { _playingId = 0; _oneShotEnds.Clear(); }
+        public void Stop() { _playing = false; _oneShotEnds.Clear(); }
         public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
             if (clip == null) { Debug.LogWarning("PlayOneShot was called with a null AudioClip."); return; }
             if (!CanPlay()) return;
-            if (_shotsId != GetInstanceID()) { _oneShotEnds.Clear(); _shotsId = GetInstanceID(); }
             _oneShotEnds.RemoveAll(e => e <= Time.time);
             _oneShotEnds.Add(_pitch == 0f ? float.PositiveInfinity : Time.time + clip.length / Math.Abs(_pitch));
             EngineHost.SoundsStarted.Add((this, clip));

@@ -387,7 +387,7 @@ namespace UnityEngine
                 bool all = t.Assembly == StandIn;
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (!all && (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))))
+                    if (f.IsNotSerialized || !all && (f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))))
                         continue;
                     f.SetValue(dst, MapValue(f.GetValue(src), map));
                 }
