@@ -139,7 +139,7 @@ namespace UnityEngine
             }
             GetBox(out var b);
             b.Bounds(out var min, out var max);
-            isGrounded = Physics.Ground(min, max, motion, transform, out float top);
+            isGrounded = Physics.Ground(Physics.Colliders(), min, max, motion, transform, out float top);
             if (isGrounded) motion.y = top - min.y;
             transform.position += motion;
         }
@@ -197,7 +197,7 @@ namespace UnityEngine
             gravity = new Vector3(0f, -9.81f, 0f);
         }
 
-        static List<Collider> Colliders() => Engine.Live().Where(g => g.activeInHierarchy)
+        internal static List<Collider> Colliders() => Engine.Live().Where(g => g.activeInHierarchy)
             .SelectMany(g => g._components.OfType<Collider>()).Where(c => !c._destroyed && c.enabled).ToList();
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
@@ -228,12 +228,12 @@ namespace UnityEngine
         }
 
         // The highest top face of a solid box (outside `self`) that a box [min,max] moving by delta reaches from above.
-        internal static bool Ground(Vector3 min, Vector3 max, Vector3 delta, Transform self, out float top)
+        internal static bool Ground(List<Collider> colliders, Vector3 min, Vector3 max, Vector3 delta, Transform self, out float top)
         {
             top = float.NegativeInfinity;
             if (delta.y > 0f) return false;
             float b0 = min.y, b1 = min.y + delta.y;
-            foreach (var c in Colliders())
+            foreach (var c in colliders)
             {
                 if (c.isTrigger || c.transform.IsChildOf(self) || !c.GetBox(out var box)) continue;
                 box.Bounds(out var lo, out var hi);
@@ -248,11 +248,12 @@ namespace UnityEngine
         {
             var bodies = Engine.Live().Where(g => g.activeInHierarchy)
                 .SelectMany(g => g._components.OfType<Rigidbody>()).Where(r => !r._destroyed).ToList();
-            foreach (var rb in bodies) Step(rb, dt);
-            Contacts();
+            var colliders = Colliders();
+            foreach (var rb in bodies) Step(rb, dt, colliders);
+            Contacts(colliders);
         }
 
-        static void Step(Rigidbody rb, float dt)
+        static void Step(Rigidbody rb, float dt, List<Collider> colliders)
         {
             var dv = rb._dv + rb._accel * dt;
             rb._dv = rb._accel = Vector3.zero;
@@ -264,7 +265,7 @@ namespace UnityEngine
 
             Vector3 min = t.position, max = t.position;
             bool any = false;
-            foreach (var c in Colliders())
+            foreach (var c in colliders)
             {
                 if (c.isTrigger || c.attachedRigidbody != rb || !c.GetBox(out var box)) continue;
                 box.Bounds(out var lo, out var hi);
@@ -273,7 +274,7 @@ namespace UnityEngine
                 max = new Vector3(Mathf.Max(max.x, hi.x), Mathf.Max(max.y, hi.y), Mathf.Max(max.z, hi.z));
             }
             var delta = rb.linearVelocity * dt;
-            if (Ground(min, max, delta, t, out float top))
+            if (Ground(colliders, min, max, delta, t, out float top))
             {
                 delta.y = top - min.y;
                 rb.linearVelocity = Vector3.zero;
@@ -284,10 +285,10 @@ namespace UnityEngine
 
         static bool Moves(Collider c) => c.attachedRigidbody != null || c is CharacterController || c.GetComponent<CharacterController>() != null;
 
-        static void Contacts()
+        static void Contacts(List<Collider> colliders)
         {
             var list = new List<(Collider c, Box b)>();
-            foreach (var c in Colliders()) if (c.GetBox(out var b)) list.Add((c, b));
+            foreach (var c in colliders) if (c.GetBox(out var b)) list.Add((c, b));
             var now = new Dictionary<(int, int), (Collider a, Collider b)>();
             for (int i = 0; i < list.Count; i++)
                 for (int j = i + 1; j < list.Count; j++)
