@@ -315,7 +315,7 @@ namespace UnityEngine
                     foreach (var g in Live().Where(g => g.transform._parent == null && g.scene.name == op.name)) DestroyNow(g);
                 else if (op.mode == LoadSceneMode.Single) LoadNow(op.name);
                 else Build(new Scene(op.name), SceneBuilders[op.name]);
-                if (op.op != null) { op.op.progress = 1f; op.op.isDone = true; op.op.Complete(); }
+                if (op.op != null) { op.op.progress = 1f; op.op.isDone = true; }
             }
         }
 
@@ -477,7 +477,5 @@ namespace UnityEngine
         public bool isDone { get; internal set; }
         public float progress { get; internal set; }
         public bool allowSceneActivation { get; set; } = true;
-        public event Action<AsyncOperation> completed;
-        internal void Complete() => completed?.Invoke(this);
     }
 }

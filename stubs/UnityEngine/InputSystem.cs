@@ -21,13 +21,11 @@ namespace UnityEngine.InputSystem
     public class Keyboard
     {
         public static Keyboard current { get; } = new Keyboard();
-        public KeyControl this[KeyCode key] => new KeyControl(key);
         public KeyControl eKey => new KeyControl(KeyCode.E);
         public KeyControl fKey => new KeyControl(KeyCode.F);
         public KeyControl qKey => new KeyControl(KeyCode.Q);
         public KeyControl rKey => new KeyControl(KeyCode.R);
         public KeyControl spaceKey => new KeyControl(KeyCode.Space);
-        public KeyControl escapeKey => new KeyControl(KeyCode.Escape);
         public KeyControl leftShiftKey => new KeyControl(KeyCode.LeftShift);
     }
 

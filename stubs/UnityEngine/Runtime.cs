@@ -47,7 +47,6 @@ namespace UnityEngine
         public static bool GetKey(KeyCode k) => Held.Contains(k);
         public static bool GetKeyDown(KeyCode k) => Down.Contains(k);
         public static bool GetKeyUp(KeyCode k) => Up.Contains(k);
-        public static bool GetMouseButton(int b) => Held.Contains(KeyCode.Mouse0 + b);
         public static bool GetMouseButtonDown(int b) => Down.Contains(KeyCode.Mouse0 + b);
         public static bool GetMouseButtonUp(int b) => Up.Contains(KeyCode.Mouse0 + b);
         public static Vector3 mousePosition => new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
@@ -210,9 +209,7 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
     [AttributeUsage(AttributeTargets.Field)] public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
     [AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class MinAttribute : Attribute { public MinAttribute(float min) { } }
     [AttributeUsage(AttributeTargets.Field)] public sealed class TextAreaAttribute : Attribute { public TextAreaAttribute() { } public TextAreaAttribute(int minLines, int maxLines) { } }
-    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public sealed class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
     [AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
     [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteAlways : Attribute { }
     [AttributeUsage(AttributeTargets.Method)] public sealed class ContextMenu : Attribute { public ContextMenu(string name) { } }
