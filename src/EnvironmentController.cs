@@ -3,7 +3,8 @@ using System.Collections;
 using UnityEngine;
 
 /// <summary>
-/// Время суток и погода сцены. One per scene.
+/// Время суток и погода. One instance lives on across scene loads, as the Bootstrap managers do;
+/// a copy placed in a later scene gives way to it.
 /// Солнце (directional light) следует за currentTime: поворот по часу, ночью приглушается.
 /// Погода включает свои объекты эффектов (дождь, снег, туман) и плавно меняет яркость солнца.
 /// </summary>
@@ -47,7 +48,12 @@ public class EnvironmentController : MonoBehaviour
     Coroutine _weatherCo;
     float _sunFactor = 1f;
 
-    void Awake() => Instance = this;
+    void Awake()
+    {
+        if (Instance != null && Instance != this) { Destroy(gameObject); return; }
+        Instance = this;
+        DontDestroyOnLoad(gameObject);
+    }
     void OnDestroy() { if (Instance == this) Instance = null; }
 
     void Start() => ApplyWeather(currentWeather);

@@ -120,6 +120,7 @@ public class EnvironmentAndTransitionTests : EngineTest
             Trigger("lamp");
             Trigger("cabin_secret", startEnabled: false);
             Player(V(2, 1, 3), 30f);
+            new GameObject("Environment").AddComponent<EnvironmentController>().currentTime = 14f;
             ui = UI();
             var t = Box("Exit", V(2, 1, 4), V(2, 3, 4)).AddComponent<SceneTransitionTrigger>();
             t.nextSceneName = "Forest";
@@ -131,7 +132,8 @@ public class EnvironmentAndTransitionTests : EngineTest
             Managers();
             Player(V(-5, 1, -5));
             Set(Trigger("leave_forest").AddComponent<SceneTransitionAction>(), ("sceneName", "Cabin"),
-                ("enableTriggersOnTransition", new List<string> { "cabin_secret" }));
+                ("enableTriggersOnTransition", new List<string> { "cabin_secret" }),
+                ("changeTime", true), ("targetTime", 21f), ("changeWeather", true), ("targetWeather", Weather.Snow));
         });
         LoadScene("Cabin");
         Step();
@@ -161,6 +163,8 @@ public class EnvironmentAndTransitionTests : EngineTest
         Near(V(2, 1, 3), pose.position);
         Assert.Equal(210f, pose.eulerAngles.y, 2);
         Assert.True(GameObject.Find("cabin_secret").GetComponent<InteractTrigger>().IsEnabled);
+        Assert.Single(Object.FindObjectsByType<EnvironmentController>(FindObjectsSortMode.None));
+        Assert.Equal((21f, Weather.Snow), (EnvironmentController.Instance.currentTime, EnvironmentController.Instance.currentWeather));
     }
 
     [Fact]
