@@ -66,7 +66,7 @@ public class AudioDucker : MonoBehaviour
     public void Duck(float fadeIn, float hold, float fadeOut)
     {
         // With ignoreIfActive false, a call during a duck stops the running routine and starts a
-        // new one.
+        // new one from the levels captured when the running duck began.
         if (_isDucking && ignoreIfActive) return;
         if (_co != null) StopCoroutine(_co);
         _co = StartCoroutine(DuckRoutine(fadeIn, hold, fadeOut));
@@ -74,8 +74,8 @@ public class AudioDucker : MonoBehaviour
 
     IEnumerator DuckRoutine(float fadeIn, float hold, float fadeOut)
     {
+        if (!_isDucking) CaptureBaselines();
         _isDucking = true;
-        CaptureBaselines();
 
         // Визуальный эффект — параллельно звуковому, на независимом таймере
         // (Time.unscaledDeltaTime), чтобы работать и при Time.timeScale = 0.

@@ -30,9 +30,11 @@ public class SettingsManager : MonoBehaviour
     public AudioMixer mixer;
     [Range(0f, 1f)] public float masterVolume = 1f;
     [Range(0f, 1f)] public float sfxVolume = 1f;
+    [Range(0f, 1f)] public float ambienceVolume = 1f;
     [Tooltip("Exposed-параметры микшера (дБ)")]
     public string masterParam = "MasterVolume";
     public string sfxParam = "SFXVolume";
+    public string ambienceParam = "AmbienceVolume";
 
     void Awake()
     {
@@ -69,6 +71,7 @@ public class SettingsManager : MonoBehaviour
         if (mixer == null) return;
         mixer.SetFloat(masterParam, ToDb(masterVolume));
         mixer.SetFloat(sfxParam, ToDb(sfxVolume));
+        mixer.SetFloat(ambienceParam, ToDb(ambienceVolume));
     }
 
     static float ToDb(float volume) => volume > 0.0001f ? 20f * Mathf.Log10(volume) : -80f;

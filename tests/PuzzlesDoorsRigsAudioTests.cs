@@ -46,7 +46,7 @@ public class PuzzlesDoorsRigsAudioTests : EngineTest
     static int Plays(Component c) => SoundsStarted.Count(s => s.source == c.GetComponent<AudioSource>());
     void Bootstrap(float sfx = 1f)
     {
-        mixer = new AudioMixer("Mixer", "MasterVolume", "SFXVolume");
+        mixer = new AudioMixer("Mixer", "MasterVolume", "SFXVolume", "AmbienceVolume");
         var sm = Make<SettingsManager>("Bootstrap");
         sm.mixer = mixer; sm.sfxVolume = sfx;
         sm.gameObject.AddComponent<AudioRouter>().sfxGroup = mixer.FindMatchingGroups("SFX")[0];
@@ -355,10 +355,12 @@ public class PuzzlesDoorsRigsAudioTests : EngineTest
         ambience = Make<AudioSource>("Ambience"); ambience.volume = 0.8f;
         var d = Make<AudioDucker>("AudioDuckManager");
         d.mixerTargets.Add(new AudioDucker.MixerTarget { mixer = mixer, exposedParam = "SFX" });
+        d.mixerTargets.Add(new AudioDucker.MixerTarget { mixer = mixer, exposedParam = "Ambience" });
         d.audioSourceTargets.Add(new AudioDucker.AudioSourceTarget { source = ambience, duckedVolume = 0.1f });
         return d;
     });
-    float Db { get { mixer.GetFloat("SFXVolume", out float v); return v; } }
+    float Db => Level("SFXVolume");
+    float Level(string param) { mixer.GetFloat(param, out float v); return v; }
     const float Half = -6.02f;
 
     [Fact]
@@ -381,19 +383,33 @@ public class PuzzlesDoorsRigsAudioTests : EngineTest
         Assert.Equal(Half, Db, 2);
         Assert.Equal(0.8f, ambience.volume, 3);
         Assert.Equal(0f, vignette.color.a);
-    }
 
-    [Theory, InlineData(true), InlineData(false)]
-    public void DuckCalledAgainWhileActiveIsIgnoredOrRestarts(bool ignore)
-    {
-        var ducker = BuildDucker();
-        ducker.ignoreIfActive = ignore;
+        ducker.ignoreIfActive = false;
         ducker.Duck();
         RunSeconds(2);
         ducker.Duck();
         RunSeconds(3.4f);
-        Assert.Equal(ignore, Db > Half - 0.01f);
+        Assert.True(Db < Half - 1f);
         RunSeconds(3);
+        Assert.Equal(Half, Db, 2);
+        Assert.Equal(0f, Level("AmbienceVolume"), 2);
+        Assert.Equal(0.8f, ambience.volume, 3);
+
+        ducker.Duck();
+        RunSeconds(1);
+        RegisterScene("Next", () => { });
+        LoadScene("Next");
+        Assert.Equal(0f, Level("AmbienceVolume"), 2);
+    }
+
+    [Fact]
+    public void DuckCalledAgainWhileActiveIsIgnored()
+    {
+        var ducker = BuildDucker();
+        ducker.Duck();
+        RunSeconds(2);
+        ducker.Duck();
+        RunSeconds(3.4f);
         Assert.Equal(Half, Db, 2);
     }
 
