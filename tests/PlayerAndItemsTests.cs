@@ -289,10 +289,11 @@ public class PlayerAndItemsTests : EngineTest
     }
 
     [Fact]
-    public void Job7_PickUpToggleDropAndThrow()
+    public void Job7_PickUpToggleSwapDropAndThrow()
     {
         ItemPickup torch = null, log = null;
         Scene(() => { Shelf(0, 2.25f); torch = Torch(new Vector3(0, 1.6f, 2)); log = Item("log", ItemType.Log, new Vector3(0, 1.6f, 2.6f)); });
+        torch.holdRotation = new Vector3(0, 0, 45);
         var picked = Events("item_picked_up");
         var beam = torch.GetComponentInChildren<Light>();
         EngineHost.Step();
@@ -303,58 +304,40 @@ public class PlayerAndItemsTests : EngineTest
         Assert.Same(hand, torch.transform.parent);
         Assert.Equal(((ItemType?)ItemType.Flashlight, "torch"), (inv.heldItemType, inv.heldItemID));
         Assert.Contains("torch", World.pickedItems);
-        Assert.Equal(new object[] { "torch" }, picked);
         Assert.Equal(1f, ik.weight);
         Assert.False(beam.enabled);
         Press(KeyCode.F);
         Assert.True(beam.enabled);
 
+        Press(KeyCode.E);
+        Assert.True(log.IsHeld);
+        Assert.False(torch.IsHeld || beam.enabled);
+        Assert.Equal(((ItemType?)ItemType.Log, "log"), (inv.heldItemType, inv.heldItemID));
+        Assert.Equal(new object[] { "torch", "log" }, picked);
+        Assert.Equal(new[] { "log" }, World.pickedItems);
+        Assert.Equal((new Vector3(0, 1.6f, 2.6f), ItemType.Flashlight), (World.droppedItems["torch"].position, World.droppedItems["torch"].type));
+        EngineHost.RunSeconds(1);
+        var onBench = new Vector3(0, 1.45f + 0.15f * Mathf.Sqrt(2), 2.6f);
+        Assert.True(Vector3.Distance(onBench, torch.transform.position) < 1e-3f, $"{torch.transform.position}");
+
         Press(KeyCode.Q);
-        Assert.False(beam.enabled);
-        Assert.False(torch.IsHeld);
+        Assert.False(log.IsHeld);
         Assert.Null(inv.heldItemType);
         Assert.Equal(0f, ik.weight);
         EngineHost.RunSeconds(1.5f);
-        var rest = World.droppedItems["torch"];
+        var rest = World.droppedItems["log"];
         Assert.Equal(new Vector3(0, 0.15f, 1.2f), rest.position);
-        Assert.Equal((SceneManager.GetActiveScene().name, ItemType.Flashlight), (rest.sceneID, rest.type));
-        Assert.DoesNotContain("torch", World.pickedItems);
+        Assert.Equal((SceneManager.GetActiveScene().name, ItemType.Log), (rest.sceneID, rest.type));
+        Assert.Empty(World.pickedItems);
 
         Press(KeyCode.E);
-        Assert.True(log.IsHeld);
+        Assert.True(torch.IsHeld);
         Face(180);
         Press(KeyCode.Mouse0);
-        Assert.False(log.IsHeld);
-        EngineHost.RunSeconds(2);
-        Assert.True(log.transform.position.z < -2f);
-        Assert.Equal(log.transform.position, World.droppedItems["log"].position);
-    }
-
-    [Fact]
-    public void SwapPutsTheOldItemWhereTheNewLayAndRecordsBoth()
-    {
-        ItemPickup torch = null, zippo = null;
-        Scene(() => { Shelf(0, 2.25f); torch = Torch(new Vector3(0, 1.6f, 2)); zippo = Zippo(new Vector3(0, 1.6f, 2.6f)); });
-        var picked = Events("item_picked_up");
-        EngineHost.Step();
-        Press(KeyCode.E);
-        Press(KeyCode.F);
-        Press(KeyCode.E);
-
-        Assert.True(zippo.IsHeld);
         Assert.False(torch.IsHeld);
-        Assert.False(torch.GetComponentInChildren<Light>().enabled);
-        Assert.Equal(((ItemType?)ItemType.Lighter, "zippo"), (inv.heldItemType, inv.heldItemID));
-        Assert.Equal(new object[] { "torch", "zippo" }, picked);
-        Assert.Equal(new[] { "zippo" }, World.pickedItems);
-        Assert.Equal(new Vector3(0, 1.6f, 2.6f), World.droppedItems["torch"].position);
-        Assert.Equal(ItemType.Flashlight, World.droppedItems["torch"].type);
-
-        Press(KeyCode.Q);
-        EngineHost.RunSeconds(1.5f);
-        Assert.Equal(ItemType.Lighter, World.droppedItems["zippo"].type);
-        Assert.Equal(new Vector3(0, 1.6f, 2.6f), torch.transform.position);
-        Assert.Empty(World.pickedItems);
+        EngineHost.RunSeconds(2);
+        Assert.True(torch.transform.position.z < -2f);
+        Assert.Equal(torch.transform.position, World.droppedItems["torch"].position);
     }
 
     static Furnace Stove(Vector3 pos)

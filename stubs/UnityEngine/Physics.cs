@@ -273,6 +273,13 @@ namespace UnityEngine
                 min = new Vector3(Mathf.Min(min.x, lo.x), Mathf.Min(min.y, lo.y), Mathf.Min(min.z, lo.z));
                 max = new Vector3(Mathf.Max(max.x, hi.x), Mathf.Max(max.y, hi.y), Mathf.Max(max.z, hi.z));
             }
+            // A body that starts inside a solid box with its centre above the top is pushed out onto the top, as in Unity.
+            float centre = (min.y + max.y) * 0.5f;
+            if (Ground(colliders, new Vector3(min.x, centre, min.z), max, new Vector3(0f, min.y - centre, 0f), t, out float lift) && lift > min.y)
+            {
+                t.position += Vector3.up * (lift - min.y);
+                min.y = lift;
+            }
             var delta = rb.linearVelocity * dt;
             if (Ground(colliders, min, max, delta, t, out float top))
             {
