@@ -56,8 +56,8 @@ public class AudioDucker : MonoBehaviour
     {
         if (_co != null) StopCoroutine(_co);
         _co = null;
+        if (_isDucking) RestoreBaselines();
         _isDucking = false;
-        RestoreBaselines();
     }
 
     /// <summary>Запустить занижение звука. Использует параметры из инспектора.</summary>
@@ -86,8 +86,8 @@ public class AudioDucker : MonoBehaviour
 
         // Fade in
         yield return Lerp(0f, 1f, fadeIn);
-        // Hold
-        yield return new WaitForSeconds(hold);
+        // Hold (real time, so it ends during a pause too)
+        yield return new WaitForSecondsRealtime(hold);
         // Fade out
         yield return Lerp(1f, 0f, fadeOut);
 

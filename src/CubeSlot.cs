@@ -56,12 +56,12 @@ public class CubeSlot : MonoBehaviour
     }
 
     /// <summary>
-    /// Any cube leaving clears the slot, including one that was only pushed away.
+    /// Only the cube held by this slot clears it when it leaves; a cube that was pushed away does not.
     /// </summary>
     void OnTriggerExit(Collider other)
     {
         NumberCube cube = other.GetComponent<NumberCube>();
-        if (cube == null) return;
+        if (cube == null || cube.currentSlot != this) return;
 
         Rigidbody rb = cube.GetComponent<Rigidbody>();
         if (rb) rb.isKinematic = false;
@@ -81,9 +81,10 @@ public class CubeSlot : MonoBehaviour
     /// </summary>
     public void ReleaseCube()
     {
+        BoxCollider box = GetComponent<BoxCollider>();
         Collider[] hits = Physics.OverlapBox(
-            transform.position,
-            GetComponent<BoxCollider>().size / 2,
+            transform.TransformPoint(box.center),
+            Vector3.Scale(box.size, transform.lossyScale) / 2,
             transform.rotation
         );
 

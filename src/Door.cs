@@ -39,7 +39,8 @@ public class Door : MonoBehaviour
         Canvas canvas = canvasGO.AddComponent<Canvas>();
         canvas.renderMode = RenderMode.ScreenSpaceOverlay;
         canvas.sortingOrder = 999;
-        // The fade canvas survives scene loads. Every Door creates its own canvas.
+        // The fade canvas survives scene loads until its Door is destroyed. Every Door creates its
+        // own canvas.
         DontDestroyOnLoad(canvasGO);
 
         GameObject imgGO = new GameObject("FadeImage");
@@ -52,6 +53,11 @@ public class Door : MonoBehaviour
         rt.anchorMax = Vector2.one;
         rt.offsetMin = Vector2.zero;
         rt.offsetMax = Vector2.zero;
+    }
+
+    void OnDestroy()
+    {
+        if (_fadeImage != null) Destroy(_fadeImage.transform.parent.gameObject);
     }
 
     void Update()

@@ -92,8 +92,8 @@ public class SequencePuzzle : MonoBehaviour
             _baseScales[i] = buttons[i] != null ? buttons[i].localScale : Vector3.one;
 
             // Точечный свет-индикатор над кнопкой.
-            Light l = buttons[i].GetComponentInChildren<Light>();
-            if (l == null)
+            Light l = buttons[i] != null ? buttons[i].GetComponentInChildren<Light>() : null;
+            if (l == null && buttons[i] != null)
             {
                 var go = new GameObject("ButtonLight");
                 go.transform.SetParent(buttons[i], false);
@@ -124,8 +124,10 @@ public class SequencePuzzle : MonoBehaviour
         for (int i = 0; i < sequenceLength; i++)
         {
             // Values may repeat, so the same button can appear several times in a row. Every index
-            // is below buttons.Length, which keeps _tones and ColorOf lookups in range.
-            _sequence[i] = Random.Range(0, buttons.Length);
+            // is below buttons.Length, which keeps _tones and ColorOf lookups in range. Empty slots
+            // are drawn again, so every step can be pressed.
+            do _sequence[i] = Random.Range(0, buttons.Length);
+            while (buttons[_sequence[i]] == null && System.Array.Exists(buttons, b => b != null));
         }
 
         GameObject playerGo = GameObject.FindGameObjectWithTag("Player");

@@ -130,8 +130,8 @@ public class WeatherAmbience : MonoBehaviour
 
     /// <summary>
     /// Readies the reserve source with the next clip at zero volume, then fades both sources over
-    /// fadeDuration and swaps their roles. With a null clip only the active source fades out, and
-    /// the silent reserve becomes the new active source.
+    /// fadeDuration and swaps their roles. With a null clip the reserve is stopped, only the active
+    /// source fades out, and the silent reserve becomes the new active source.
     /// </summary>
     IEnumerator CrossfadeTo(AudioClip nextClip, float nextVol, float nextPitch)
     {
@@ -143,6 +143,7 @@ public class WeatherAmbience : MonoBehaviour
             _inactive.volume = 0f;
             _inactive.Play();
         }
+        else _inactive.Stop();
 
         float startActiveVol = _active.volume;
         float t = 0f;

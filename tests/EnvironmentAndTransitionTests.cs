@@ -229,6 +229,12 @@ public class EnvironmentAndTransitionTests : EngineTest
         env.SetWeather(Weather.Fog);
         RunSeconds(1.1f);
         Assert.False(amb.sourceA.isPlaying || amb.sourceB.isPlaying);
+
+        env.SetWeather(Weather.Rain);
+        RunSeconds(0.5f);
+        env.SetWeather(Weather.Fog);
+        RunSeconds(1.1f);
+        Assert.False(amb.sourceA.isPlaying || amb.sourceB.isPlaying);
     }
 
     [Fact]
@@ -378,6 +384,7 @@ public class EnvironmentAndTransitionTests : EngineTest
         var (player, cam) = Chase(endByTrigger: false, camPoint: false);
         RunSeconds(5.5f);
         Assert.True(Logged("'ChaseCamPoint' not found"));
+        Assert.DoesNotContain(SoundsStarted, s => s.clip.name == "chase" && s.source.isPlaying);
         Assert.True(player.canMove && LookFree(cam));
         Assert.NotNull(GameObject.Find("Monster(Clone)"));
         Assert.False(Fired("escaped"));

@@ -198,6 +198,8 @@ public class PuzzlesDoorsRigsAudioTests : EngineTest
         Assert.Equal("a", slot.currentSymbol);
         Assert.Null(second.currentSlot);
         Near(V(2, 1, 0), second.GetComponent<Rigidbody>().linearVelocity);
+        RunSeconds(1);
+        Assert.Equal("a", slot.currentSymbol);
     }
 
     BoxPuzzle box;
@@ -271,12 +273,12 @@ public class PuzzlesDoorsRigsAudioTests : EngineTest
         Assert.Equal(!solved, box.lockObject.activeSelf);
     }
 
-    SequencePuzzle BuildSequence(int count) => Scene(() =>
+    SequencePuzzle BuildSequence(int count, int empty = -1) => Scene(() =>
     {
         Bootstrap();
         Player(V(0, 1, -10));
         var p = Make<SequencePuzzle>("SequencePuzzle", V(0, 1.6f, 3));
-        p.buttons = Enumerable.Range(0, count).Select(i => Solid("Button", V(i * 0.6f - 0.6f, 1.6f, 3), 0.3f).AddComponent<MeshRenderer>().transform).ToArray();
+        p.buttons = Enumerable.Range(0, count).Select(i => i == empty ? null : Solid("Button", V(i * 0.6f - 0.6f, 1.6f, 3), 0.3f).AddComponent<MeshRenderer>().transform).ToArray();
         p.onSolved = new UnityEvent();
         return p;
     });
@@ -288,7 +290,7 @@ public class PuzzlesDoorsRigsAudioTests : EngineTest
         {
             Step();
             for (int i = 0; i < lit.Length; i++)
-                if (!lit[i] & (lit[i] = p.buttons[i].localScale.x > 1.05f)) shown.Add(i);
+                if (!lit[i] & (lit[i] = p.buttons[i]?.localScale.x > 1.05f)) shown.Add(i);
         }
         return shown;
     }
@@ -326,6 +328,20 @@ public class PuzzlesDoorsRigsAudioTests : EngineTest
         PressButton(p, (pattern[0] + 1) % 3);
         Assert.All(p.buttons, b => Assert.Equal(p.errorColor, ColorOf(b)));
         Assert.Equal(pattern, Watch(p, 5));
+    }
+
+    [Fact]
+    public void SequencePuzzleWithAnEmptyButtonSlotLeavesItOutOfThePattern()
+    {
+        var p = BuildSequence(3, empty: 1);
+        bool solved = false;
+        p.onSolved.AddListener(() => solved = true);
+        player.position = V(0, 1, 0);
+        var pattern = Watch(p, 4);
+        Assert.Equal(4, pattern.Count);
+        Assert.DoesNotContain(1, pattern);
+        foreach (int b in pattern) PressButton(p, b);
+        Assert.True(solved);
     }
 
     [Fact]

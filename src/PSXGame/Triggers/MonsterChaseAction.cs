@@ -67,7 +67,7 @@ namespace PSXGame.Triggers
             _playerMovement = _player?.GetComponent<PlayerMovement>();
             _chaseEnded = false;
 
-            _audioSource = gameObject.AddComponent<AudioSource>();
+            if (_audioSource == null) _audioSource = gameObject.AddComponent<AudioSource>();
             _audioSource.spatialBlend = 0f;
             _audioSource.playOnAwake = false;
 
@@ -166,11 +166,12 @@ namespace PSXGame.Triggers
 
             // Ищем ChaseCamPoint на монстре
             var camPoint = FindChildByName(_monster.transform, camPointName);
-            // With no camera point the chase cannot be filmed, so controls and the brain are
-            // handed back and the monster is left standing.
+            // With no camera point the chase cannot be filmed, so the music stops, controls and the
+            // brain are handed back and the monster is left standing.
             if (camPoint == null)
             {
                 Debug.LogWarning($"[MonsterChase] '{camPointName}' not found!");
+                _audioSource.Stop();
                 RestorePlayer();
                 yield break;
             }

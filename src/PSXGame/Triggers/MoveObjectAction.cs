@@ -23,12 +23,14 @@ namespace PSXGame.Triggers
 			// Execute overwrites this each time, so after repeated calls Undo goes back only to
 			// the last start point.
 			_originalPosition = target.localPosition;
+			StopAllCoroutines();
 			StartCoroutine(Move(_originalPosition, _originalPosition + targetOffset));
 		}
 
 		public void Undo()
 		{
 			if (target == null) return;
+			StopAllCoroutines();
 			StartCoroutine(Move(target.localPosition, _originalPosition));
 		}
 

@@ -113,8 +113,8 @@ namespace PSXGame.Triggers
                     elapsed += Time.deltaTime;
                     float fraction = elapsed / timeSkipDuration;
                     // Runs forward through midnight. From 22 to target 6 it lerps 22 to 30, so
-                    // halfway gives 26 % 24 = 2. From 3 it spins almost a full day.
-                    float newTime = Mathf.Lerp(currentTime, targetTime + 24f, fraction) % 24f;
+                    // halfway gives 26 % 24 = 2. From 3 it runs straight to 6.
+                    float newTime = Mathf.Lerp(currentTime, targetTime + (targetTime > currentTime ? 0f : 24f), fraction) % 24f;
                     EnvironmentController.Instance.currentTime = newTime;
                     yield return null;
                 }
