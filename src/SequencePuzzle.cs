@@ -90,10 +90,12 @@ public class SequencePuzzle : MonoBehaviour
                 _mats[i] = r.material; // .material = инстанс, sharedMaterial не трогаем
             }
             _baseScales[i] = buttons[i] != null ? buttons[i].localScale : Vector3.one;
+            // An empty slot gets no light or tone: the pattern never uses it.
+            if (buttons[i] == null) continue;
 
             // Точечный свет-индикатор над кнопкой.
-            Light l = buttons[i] != null ? buttons[i].GetComponentInChildren<Light>() : null;
-            if (l == null && buttons[i] != null)
+            Light l = buttons[i].GetComponentInChildren<Light>();
+            if (l == null)
             {
                 var go = new GameObject("ButtonLight");
                 go.transform.SetParent(buttons[i], false);
