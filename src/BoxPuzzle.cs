@@ -30,7 +30,7 @@ public class BoxPuzzle : MonoBehaviour
     public CinemachineCamera puzzleCam;
     public CinemachineCamera playerCam;
 
-    private Transform _player;
+    private Transform _camera;
     private bool _isLooking;
     private bool _isPuzzleActive;
     private bool _isSolved;
@@ -52,7 +52,7 @@ public class BoxPuzzle : MonoBehaviour
         _playerMovement = playerObj.GetComponent<PlayerMovement>();
         _mouseLook = Camera.main.GetComponent<MouseLook>();
 
-        _player = Camera.main.transform;
+        _camera = Camera.main.transform;
 
         if (outline != null)
             outline.enabled = false;
@@ -106,7 +106,7 @@ public class BoxPuzzle : MonoBehaviour
 
     void CheckLook()
     {
-        Ray ray = new Ray(_player.position, _player.forward);
+        Ray ray = new Ray(_camera.position, _camera.forward);
 
         if (Physics.Raycast(ray, out RaycastHit hit, interactDistance))
         {

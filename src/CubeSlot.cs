@@ -22,13 +22,13 @@ public class CubeSlot : MonoBehaviour
         // Слот уже занят — кубик отталкивается
         if (currentDigit != -1)
         {
-            Rigidbody slotCube = cube.GetComponent<Rigidbody>();
-            if (slotCube)
+            Rigidbody pushedRb = cube.GetComponent<Rigidbody>();
+            if (pushedRb)
             {
                 // Применяем импульс отталкивания
                 Vector3 pushDir = (cube.transform.position - transform.position).normalized;
                 pushDir += Vector3.up * 0.5f;
-                slotCube.AddForce(pushDir * 2.0f, ForceMode.Impulse);
+                pushedRb.AddForce(pushDir * 2.0f, ForceMode.Impulse);
             }
             return;
         }

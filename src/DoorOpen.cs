@@ -22,7 +22,7 @@ public class DoorOpen : MonoBehaviour
     private bool _isLooking;
     private Quaternion _closedRot;
     private Quaternion _openRot;
-    private Transform _player;
+    private Transform _camera;
 
     void Start()
     {
@@ -31,7 +31,7 @@ public class DoorOpen : MonoBehaviour
         // its starting position rather than absolutely.
         _openRot = Quaternion.Euler(transform.eulerAngles + new Vector3(0, openAngle, 0));
         // The look ray is cast from the main camera, which must exist at Start.
-        _player = Camera.main.transform;
+        _camera = Camera.main.transform;
         if (outline != null) outline.enabled = false;
     }
 
@@ -64,7 +64,7 @@ public class DoorOpen : MonoBehaviour
 
     void CheckLook()
     {
-        Ray ray = new Ray(_player.position, _player.forward);
+        Ray ray = new Ray(_camera.position, _camera.forward);
         if (Physics.Raycast(ray, out RaycastHit hit, interactDistance))
         {
             bool bodyHit = hit.transform == transform || hit.transform.IsChildOf(transform);

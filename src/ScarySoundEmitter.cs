@@ -277,8 +277,8 @@ public class ScarySoundEmitter : MonoBehaviour
             float t = (float)i / sr;
             // The base frequency swings between 420 and 660 Hz. A second tone at ×1.26 is added on
             // top.
-            float nap = Mathf.Lerp(420f, 660f, Mathf.Sin(t * 6f) * 0.5f + 0.5f);
-            float s = Mathf.Sin(2f * Mathf.PI * nap * t) + Mathf.Sin(2f * Mathf.PI * (nap * 1.26f) * t);
+            float freq = Mathf.Lerp(420f, 660f, Mathf.Sin(t * 6f) * 0.5f + 0.5f);
+            float s = Mathf.Sin(2f * Mathf.PI * freq * t) + Mathf.Sin(2f * Mathf.PI * (freq * 1.26f) * t);
             float n = (Random.value * 2f - 1f) * 0.3f;
             float env = Mathf.Clamp01(t * 8f) * Mathf.Clamp01((dur - t) * 3f);
             data[i] = Mathf.Clamp((s * 0.3f + n) * env, -1f, 1f) * 0.6f;
