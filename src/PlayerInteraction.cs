@@ -135,8 +135,8 @@ public class PlayerInteraction : MonoBehaviour
             }
             else
             {
-                CodeLock lock1 = hit.collider.GetComponentInParent<CodeLock>();
-                if (lock1 != null && !lock1.IsUnlocked)
+                CodeLock codeLock = hit.collider.GetComponentInParent<CodeLock>();
+                if (codeLock != null && !codeLock.IsUnlocked)
                 {
                     outlineToSet = hit.collider.GetComponent<Outline>();
                     if (outlineToSet == null)
@@ -306,7 +306,7 @@ public class PlayerInteraction : MonoBehaviour
     /// <summary>
     /// Records a dropped or thrown item's resting place so the item can be restored in this scene.
     /// </summary>
-    System.Collections.IEnumerator SavePositionWhenStopped(ItemPickup item, string itemID, ItemType itemType)
+    IEnumerator SavePositionWhenStopped(ItemPickup item, string itemID, ItemType itemType)
     {
         Rigidbody rb = item.GetComponent<Rigidbody>();
         if (rb == null) yield break;
@@ -319,8 +319,8 @@ public class PlayerInteraction : MonoBehaviour
 
         // Сохраняем финальную позицию
         string sceneName = SceneManager.GetActiveScene().name;
-                // Keyed by itemID, so a later drop of the same item overwrites the earlier record.
-                WorldState.Instance.droppedItems[itemID] = new DroppedItemData
+        // Keyed by itemID, so a later drop of the same item overwrites the earlier record.
+        WorldState.Instance.droppedItems[itemID] = new DroppedItemData
         {
             sceneID  = sceneName,
             position = item.transform.position,
@@ -352,13 +352,13 @@ public class PlayerInteraction : MonoBehaviour
         switch (heldItem.itemType)
         {
             case ItemType.Flashlight:
-                FlashlightController fl = heldItem.GetComponent<FlashlightController>();
-                if (fl != null) fl.Toggle();
+                FlashlightController flashlight = heldItem.GetComponent<FlashlightController>();
+                if (flashlight != null) flashlight.Toggle();
                 break;
 
             case ItemType.Lighter:
-                LighterController lter = heldItem.GetComponent<LighterController>();
-                if (lter != null) lter.Toggle();
+                LighterController lighter = heldItem.GetComponent<LighterController>();
+                if (lighter != null) lighter.Toggle();
                 break;
 
             default:
@@ -377,12 +377,12 @@ public class PlayerInteraction : MonoBehaviour
         switch (heldItem.itemType)
         {
             case ItemType.Flashlight:
-                FlashlightController fl = heldItem.GetComponent<FlashlightController>();
-                if (fl != null) fl.TurnOff();
+                FlashlightController flashlight = heldItem.GetComponent<FlashlightController>();
+                if (flashlight != null) flashlight.TurnOff();
                 break;
             case ItemType.Lighter:
-                LighterController lter = heldItem.GetComponent<LighterController>();
-                if (lter != null) lter.TurnOff();
+                LighterController lighter = heldItem.GetComponent<LighterController>();
+                if (lighter != null) lighter.TurnOff();
                 break;
         }
     }
