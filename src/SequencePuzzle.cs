@@ -305,7 +305,7 @@ public class SequencePuzzle : MonoBehaviour
         }
 
         yield return new WaitForSeconds(0.35f);
-        // The pattern is replayed through a nested yield, so WainingInput is restored only after
+        // The pattern is replayed through a nested yield, so WaitingInput is restored only after
         // the full show has finished.
         yield return ShowSequence();
     }
@@ -413,7 +413,7 @@ public class SequencePuzzle : MonoBehaviour
             // The one-second clip is split into four equal segments, each playing the next note:
             // 0–0.25 s at 392 Hz, and so on.
             int f = Mathf.Clamp((int)(t / (dur / freqs.Length)), 0, freqs.Length - 1);
-            float env = Mathf.Clamp01(t * 30f) * Mathf.Clamp01((1f - t) * 4f);
+            float env = Mathf.Clamp01(t * 30f) * Mathf.Clamp01((dur - t) * 4f);
             data[i] = Mathf.Sin(2f * Mathf.PI * freqs[f] * t) * 0.4f * env;
         }
         var clip = AudioClip.Create("seqChord", samples, 1, sr, false);

@@ -79,7 +79,7 @@ namespace PSXGame.Triggers
             {
                 // Keys are prefixed with the scene being left, for example "Forest_px", so each
                 // scene keeps its own return pose.
-                string scene = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
+                string scene = SceneManager.GetActiveScene().name;
                 PlayerPrefs.SetFloat(scene + "_px", _player.position.x);
                 PlayerPrefs.SetFloat(scene + "_py", _player.position.y);
                 PlayerPrefs.SetFloat(scene + "_pz", _player.position.z);

@@ -84,7 +84,7 @@ namespace PSXGame.Triggers
             // Загружаем OutsideScene
             if (!string.IsNullOrEmpty(outsideSceneName))
             {
-                yield return UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(
+                yield return SceneManager.LoadSceneAsync(
                     outsideSceneName, LoadSceneMode.Additive);
 
                 // Searched only after the additive load completes, so the outside camera object
@@ -132,7 +132,7 @@ namespace PSXGame.Triggers
 
             // Выгружаем OutsideScene
             if (!string.IsNullOrEmpty(outsideSceneName))
-                yield return UnityEngine.SceneManagement.SceneManager.UnloadSceneAsync(outsideSceneName);
+                yield return SceneManager.UnloadSceneAsync(outsideSceneName);
             // Ставим флаг
             if (!string.IsNullOrEmpty(onSleepFlagKey))
                 GameFlags.Set(onSleepFlagKey, true);
