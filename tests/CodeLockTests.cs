@@ -5,7 +5,7 @@ using Xunit;
 public class CodeLockTests : EngineTest
 {
     [Fact]
-    public void Job11_CodeLockOpensTakesTheCodeAndUnlocks()
+    public void CodeLockOpensTakesTheCodeAndUnlocks()
     {
         CodeLock codeLock = null;
         GameObject camera = null, player = null;

@@ -101,7 +101,7 @@ public class DialogueAndQuestTests : EngineTest
     static void Click() { EngineHost.Tap(KeyCode.Mouse0); EngineHost.RunSeconds(1f); }
 
     [Fact]
-    public void Job28_DialogueTypesLinesOffersChoicesAppliesEndEffectsAndLocksThePlayer()
+    public void DialogueTypesLinesOffersChoicesAppliesEndEffectsAndLocksThePlayer()
     {
         var ask = Node(Line("Hello"), Line("Will you help?"));
         ask.choices.Add(new DialogueChoice { label = "Yes", nextNode = Node(Line("Thank you")) });
@@ -152,7 +152,7 @@ public class DialogueAndQuestTests : EngineTest
     }
 
     [Fact]
-    public void Job29_PromptShowsInRangeAndEStartsTheTalk()
+    public void PromptShowsInRangeAndEStartsTheTalk()
     {
         EngineHost.Build(() =>
         {
@@ -194,7 +194,7 @@ public class DialogueAndQuestTests : EngineTest
     }
 
     [Fact]
-    public void Job18_MonologuePlaysOnceAndLeavesThePlayerFree()
+    public void MonologuePlaysOnceAndLeavesThePlayerFree()
     {
         Record("dialogue_started", "dialogue_ended");
         MonologueScene();
@@ -296,7 +296,7 @@ public class DialogueAndQuestTests : EngineTest
     [Theory]
     [InlineData(QType.Complete, "quest_completed:wood")]
     [InlineData(QType.Fail, "quest_failed:wood")]
-    public void Job25_QuestActionStartsUpdatesAndEndsTheQuest(QType end, string ended)
+    public void QuestActionStartsUpdatesAndEndsTheQuest(QType end, string ended)
     {
         Record("quest_started", "quest_completed", "quest_failed");
         EngineHost.Build(() =>
@@ -344,7 +344,7 @@ public class DialogueAndQuestTests : EngineTest
     }
 
     [Fact]
-    public void Job30_QuestIsRestoredFromPlayerPrefsAfterASceneChangeAndCompletes()
+    public void QuestIsRestoredFromPlayerPrefsAfterASceneChangeAndCompletes()
     {
         var quest = Quest("road", (OT.TriggerFired, "bridge", 1), (OT.PickupItem, "key", 1));
         EngineHost.RegisterScene("Village", () => Scene(quest));

@@ -80,7 +80,7 @@ public class EnvironmentAndTransitionTests : EngineTest
     }
 
     [Fact]
-    public void Job13_DoorFadesOutMovesThePlayerAndFadesBackWithItsSound()
+    public void DoorFadesOutMovesThePlayerAndFadesBackWithItsSound()
     {
         PlayerMovement player = null;
         Build(() =>
@@ -111,7 +111,7 @@ public class EnvironmentAndTransitionTests : EngineTest
     }
 
     [Fact]
-    public void Job17_TransitionsSaveTheStateFadeLoadAndReturnThePlayerToHisPose()
+    public void TransitionsSaveTheStateFadeLoadAndReturnThePlayerToHisPose()
     {
         TransitionUI ui = null;
         RegisterScene("Cabin", () =>
@@ -203,7 +203,7 @@ public class EnvironmentAndTransitionTests : EngineTest
     }
 
     [Fact]
-    public void Job22_AmbiencePlaysTheWeathersClipAndCrossfadesOnAChange()
+    public void AmbiencePlaysTheWeathersClipAndCrossfadesOnAChange()
     {
         var (amb, env) = Ambience();
         Assert.Equal("wind", amb.sourceA.clip.name);
@@ -275,7 +275,7 @@ public class EnvironmentAndTransitionTests : EngineTest
     }
 
     [Fact]
-    public void Job26_SleepShowsTheOutsideRunsTimeToMorningAndGivesThePlayerBack()
+    public void SleepShowsTheOutsideRunsTimeToMorningAndGivesThePlayerBack()
     {
         RegisterScene("Outside", () => new GameObject("OutsideCam").transform.position = V(50, 10, 0));
         object slept = null;
@@ -340,7 +340,7 @@ public class EnvironmentAndTransitionTests : EngineTest
     }
 
     [Fact]
-    public void Job27_MonsterSpawnsBehindThePlayerTurnsToItChasesOnCameraAndEndsByTime()
+    public void MonsterSpawnsBehindThePlayerTurnsToItChasesOnCameraAndEndsByTime()
     {
         var (player, cam) = Chase(endByTrigger: false, camPoint: true);
         var monster = GameObject.Find("Monster(Clone)").transform;
@@ -391,7 +391,7 @@ public class EnvironmentAndTransitionTests : EngineTest
     }
 
     [Fact]
-    public void Job32_SetEnvironmentActionRunsTimeToItsHourAndBlendsInTheWeather()
+    public void SetEnvironmentActionRunsTimeToItsHourAndBlendsInTheWeather()
     {
         EnvironmentController env = null;
         GameObject rain = null;

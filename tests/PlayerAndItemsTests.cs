@@ -131,7 +131,7 @@ public class PlayerAndItemsTests : EngineTest
         => EngineHost.Build(() => { Managers(); Level(ground, y); extra?.Invoke(); });
 
     [Fact]
-    public void Job3_WalksAndRunsByTheBindingsLandsAndSteps()
+    public void WalksAndRunsByTheBindingsLandsAndSteps()
     {
         Scene(y: 3f);
         EngineHost.RunSeconds(1);
@@ -155,7 +155,7 @@ public class PlayerAndItemsTests : EngineTest
     }
 
     [Fact]
-    public void Job3_RunningFillsTheBarAndBreathingFadesInAndOut()
+    public void RunningFillsTheBarAndBreathingFadesInAndOut()
     {
         Scene();
         var breath = move.breathingAudioSource;
@@ -249,7 +249,7 @@ public class PlayerAndItemsTests : EngineTest
     }
 
     [Fact]
-    public void Job4_MouseTurnsTheBodyAndPitchesTheCameraWithinNinetyDegrees()
+    public void MouseTurnsTheBodyAndPitchesTheCameraWithinNinetyDegrees()
     {
         Scene();
         EngineHost.SetMouseDelta(new Vector2(100, 50));
@@ -265,7 +265,7 @@ public class PlayerAndItemsTests : EngineTest
     }
 
     [Fact]
-    public void Job5_AnimatorGetsDampedSpeedsRunningAndGrounded()
+    public void AnimatorGetsDampedSpeedsRunningAndGrounded()
     {
         Scene();
         var anim = player.GetComponentInChildren<Animator>();
@@ -289,7 +289,7 @@ public class PlayerAndItemsTests : EngineTest
     }
 
     [Fact]
-    public void Job7_PickUpToggleSwapDropAndThrow()
+    public void PickUpToggleSwapDropAndThrow()
     {
         ItemPickup torch = null, log = null;
         Scene(() => { Shelf(0, 2.25f); torch = Torch(new Vector3(0, 1.6f, 2)); log = Item("log", ItemType.Log, new Vector3(0, 1.6f, 2.6f)); });
@@ -351,7 +351,7 @@ public class PlayerAndItemsTests : EngineTest
     }
 
     [Fact]
-    public void Job8_LogsGoIntoTheFurnaceAndALitLighterLightsIt()
+    public void LogsGoIntoTheFurnaceAndALitLighterLightsIt()
     {
         Furnace stove = null;
         ItemPickup log = null;
@@ -404,7 +404,7 @@ public class PlayerAndItemsTests : EngineTest
     }
 
     [Fact]
-    public void Job9_HeldAndDroppedItemsFollowTheirScenes()
+    public void HeldAndDroppedItemsFollowTheirScenes()
     {
         EngineHost.RegisterScene("House", () => { Level(); Shelf(0, 2.25f); Item("log1", ItemType.Log, new Vector3(0, 1.6f, 2)); new GameObject("Spawner").AddComponent<SceneItemSpawner>(); });
         EngineHost.RegisterScene("Yard", () => { Level(); new GameObject("Spawner").AddComponent<SceneItemSpawner>(); });
@@ -436,7 +436,7 @@ public class PlayerAndItemsTests : EngineTest
     }
 
     [Fact]
-    public void Job10_PersistentObjectsHideShowAndStateRecordedWhileNotLoadedAppliesAtStart()
+    public void PersistentObjectsHideShowAndStateRecordedWhileNotLoadedAppliesAtStart()
     {
         GameObject lamp = null;
         EngineHost.RegisterScene("Cellar", () =>
@@ -476,7 +476,7 @@ public class PlayerAndItemsTests : EngineTest
     }
 
     [Fact]
-    public void Job31_ZoneAcceptsEachLooseItemOnceAndDestroysIfSet()
+    public void ZoneAcceptsEachLooseItemOnceAndDestroysIfSet()
     {
         ItemPickup a = null;
         EngineHost.Build(() =>

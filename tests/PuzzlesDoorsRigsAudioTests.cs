@@ -59,7 +59,7 @@ public class PuzzlesDoorsRigsAudioTests : EngineTest
     }
 
     [Fact]
-    public void Job6_RigsFollowTheirTargets()
+    public void RigsFollowTheirTargets()
     {
         Build(() =>
         {
@@ -109,7 +109,7 @@ public class PuzzlesDoorsRigsAudioTests : EngineTest
     static void Yaw(DoorOpen door, float want, float seconds) { RunSeconds(seconds); Assert.Equal(want, door.transform.eulerAngles.y, 1); }
 
     [Fact]
-    public void Job12_DoorOpensAndClosesOnEWhileLookedAt()
+    public void DoorOpensAndClosesOnEWhileLookedAt()
     {
         var door = BuildDoor(false);
         Assert.True(door.outline.enabled);
@@ -152,7 +152,7 @@ public class PuzzlesDoorsRigsAudioTests : EngineTest
     }
 
     [Fact]
-    public void Job14_CubesInTheRightSlotsShowTheMirrorHint()
+    public void CubesInTheRightSlotsShowTheMirrorHint()
     {
         var puzzle = Scene(() =>
         {
@@ -231,7 +231,7 @@ public class PuzzlesDoorsRigsAudioTests : EngineTest
     });
 
     [Fact]
-    public void Job15_BoxPuzzleTurnsRingsAndOpensTheLid()
+    public void BoxPuzzleTurnsRingsAndOpensTheLid()
     {
         BuildBox(0f, 90f);
         Step();
@@ -298,7 +298,7 @@ public class PuzzlesDoorsRigsAudioTests : EngineTest
     static Color ColorOf(Transform button) => button.GetComponent<Renderer>().material.color;
 
     [Fact]
-    public void Job16_SequencePuzzleShowsItsPatternAndSolvesWhenRepeated()
+    public void SequencePuzzleShowsItsPatternAndSolvesWhenRepeated()
     {
         var p = BuildSequence(3);
         bool solved = false;
@@ -356,7 +356,7 @@ public class PuzzlesDoorsRigsAudioTests : EngineTest
     }
 
     [Fact]
-    public void Job19_ClockShowsItsTimeAndSetTimeChangesIt()
+    public void ClockShowsItsTimeAndSetTimeChangesIt()
     {
         var clock = Scene(() => { var c = Make<ClockDisplay>("Clock"); c.display = Make<TextMeshProUGUI>("Text"); return c; });
         Assert.Equal("2:18", clock.display.text);
@@ -380,7 +380,7 @@ public class PuzzlesDoorsRigsAudioTests : EngineTest
     const float Half = -6.02f;
 
     [Fact]
-    public void Job20_DuckLowersHoldsAndRestoresWithTheVignette()
+    public void DuckLowersHoldsAndRestoresWithTheVignette()
     {
         var ducker = BuildDucker();
         ducker.Duck();
@@ -450,7 +450,7 @@ public class PuzzlesDoorsRigsAudioTests : EngineTest
     }
 
     [Fact]
-    public void Job21_ScarySoundsPlayInEachMode()
+    public void ScarySoundsPlayInEachMode()
     {
         ScarySoundEmitter manual = null;
         Build(() =>

@@ -6,7 +6,7 @@ using Xunit;
 public class StartAndMenuTests : EngineTest
 {
     [Fact]
-    public void Job1_BootstrapLoadsItsFirstScene()
+    public void BootstrapLoadsItsFirstScene()
     {
         bool menuBuilt = false;
         EngineHost.RegisterScene("MainMenu", () => menuBuilt = true);
@@ -19,7 +19,7 @@ public class StartAndMenuTests : EngineTest
     }
 
     [Fact]
-    public void Job1_UnknownFirstSceneLogsAnErrorAndLoadsNothing()
+    public void UnknownFirstSceneLogsAnErrorAndLoadsNothing()
     {
         EngineHost.Build(() => new GameObject("Bootstrap").AddComponent<Bootstrap>().firstScene = "Nowhere");
         EngineHost.Step();
@@ -29,7 +29,7 @@ public class StartAndMenuTests : EngineTest
     }
 
     [Fact]
-    public void Job2_QuitButtonClickQuitsAndIsLogged()
+    public void QuitButtonClickQuitsAndIsLogged()
     {
         GameObject quit = null;
         EngineHost.Build(() =>

@@ -69,7 +69,7 @@ public class TriggerTests : EngineTest
     static bool Near(Vector3 a, Vector3 b) => Vector3.Distance(a, b) < 1e-3f;
 
     [Fact]
-    public void Job23_ZoneFiresForThePlayerOnlyAndRaisesExit()
+    public void ZoneFiresForThePlayerOnlyAndRaisesExit()
     {
         GameObject player = null, crate = null;
         BuildScene(() =>
@@ -102,7 +102,7 @@ public class TriggerTests : EngineTest
     [Theory]
     [InlineData(false, "do")]
     [InlineData(true, "do undo do undo do")]
-    public void Job23_TimedTriggerFiresOnceOrRepeatsUndoingFirst(bool repeat, string expected)
+    public void TimedTriggerFiresOnceOrRepeatsUndoingFirst(bool repeat, string expected)
     {
         var log = new List<string>();
         BuildScene(() =>
@@ -122,7 +122,7 @@ public class TriggerTests : EngineTest
     static UnityEvent Event(UnityAction call) { var e = new UnityEvent(); e.AddListener(call); return e; }
 
     [Fact]
-    public void Job23_InteractTriggerWorksOnlyInRange()
+    public void InteractTriggerWorksOnlyInRange()
     {
         GameObject player = null;
         InteractTrigger t = null;
@@ -141,7 +141,7 @@ public class TriggerTests : EngineTest
     }
 
     [Fact]
-    public void Job23_ProximityFiresOnEntryOnlyAndRaisesExit()
+    public void ProximityFiresOnEntryOnlyAndRaisesExit()
     {
         GameObject player = null;
         BuildScene(() =>
@@ -165,7 +165,7 @@ public class TriggerTests : EngineTest
     }
 
     [Fact]
-    public void Job23_EventTriggersThenSequenceOnceAllRequiredFired()
+    public void EventTriggersThenSequenceOnceAllRequiredFired()
     {
         BuildScene(() =>
         {
@@ -182,7 +182,7 @@ public class TriggerTests : EngineTest
     }
 
     [Fact]
-    public void Job24_FlagFiredAndItemConditions()
+    public void FlagFiredAndItemConditions()
     {
         BuildScene(() =>
         {
@@ -213,7 +213,7 @@ public class TriggerTests : EngineTest
     }
 
     [Fact]
-    public void Job24_PlayerLookingAndTimeSinceLoad()
+    public void PlayerLookingAndTimeSinceLoad()
     {
         GameObject cam = null;
         BuildScene(() =>
@@ -245,7 +245,7 @@ public class TriggerTests : EngineTest
     [InlineData(12f, 8f, 18f, true)]
     [InlineData(-1f, 20f, 6f, true)]
     [InlineData(-1f, 8f, 18f, false)]
-    public void Job24_TimeOfDayReadsTheEnvironmentHour(float hour, float from, float to, bool passes)
+    public void TimeOfDayReadsTheEnvironmentHour(float hour, float from, float to, bool passes)
     {
         BuildScene(() =>
         {
@@ -258,7 +258,7 @@ public class TriggerTests : EngineTest
     }
 
     [Fact]
-    public void Job24_RandomChancePassesAboutThatOften()
+    public void RandomChancePassesAboutThatOften()
     {
         BuildScene(() => Trigger<InteractTrigger>("creak", oneShot: false, setup: go => Add<RandomChanceCondition>(go, ("chance", 0.3f))));
         EngineHost.Step();
@@ -269,7 +269,7 @@ public class TriggerTests : EngineTest
     }
 
     [Fact]
-    public void Job25_ActionsRunAndUndo()
+    public void ActionsRunAndUndo()
     {
         var log = new List<string>();
         var scream = Clip("scream");
@@ -321,7 +321,7 @@ public class TriggerTests : EngineTest
     }
 
     [Fact]
-    public void Job25_SoundAtTheSourceWithoutRouterKeepsItsOutput()
+    public void SoundAtTheSourceWithoutRouterKeepsItsOutput()
     {
         GameObject player = null;
         BuildScene(() =>
